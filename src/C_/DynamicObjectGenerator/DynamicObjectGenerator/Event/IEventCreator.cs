@@ -1,0 +1,11 @@
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public interface IEventCreator : IProduceObject<IClassBodyCreator>
+    {
+        IEventCreator PublicEvent();
+
+        IEventCreator PrivateEvent();
+
+        IEventCreator StaticEvent();
+    }
+}

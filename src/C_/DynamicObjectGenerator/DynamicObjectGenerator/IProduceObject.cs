@@ -1,0 +1,7 @@
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public interface IProduceObject<TType>
+    {
+        TType Produce();
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public interface IMethodCallerParameters
+    {
+        MethodCallerParameterType MethodCallerParameterType { get; }
+        Type ParameterType { get; }
+        Object Parameter { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public enum MethodCallerParameterType
+    {
+        Parameter,
+        Field,
+        Local,
+        ObjectType,
+        Stack
+    }
+}

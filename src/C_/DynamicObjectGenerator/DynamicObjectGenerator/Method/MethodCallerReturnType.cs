@@ -1,0 +1,9 @@
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public enum MethodCallerReturnType
+    {
+        Parameter,
+        Field,
+        Local
+    }
+}
