@@ -91,6 +91,16 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 			return this;
 		}
 
+		public IMethodBodyCreator ReturnField(string fieldName)
+		{
+			if (MethodCreator.ReturnType == null)
+				throw new InvalidOperationException("A method without a return type (void) cannot return a value.");
+
+			LoadFieldAndBoxToType(MethodCreator.ReturnType, fieldName);
+			ILGenerator.Emit(OpCodes.Ret);
+			return this;
+		}
+
 		public override IMethodBodyCreator StoreParameterInField(string parameterName, string fieldName)
 		{
 			InputValidation.ThrowIfInvalidParameterName(parameterName, nameof(parameterName));

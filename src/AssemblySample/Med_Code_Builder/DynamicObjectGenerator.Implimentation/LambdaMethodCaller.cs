@@ -1,5 +1,8 @@
 using Torritix.UnifiedAgent.DynamicObjectGenerator.Validation;
 
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;

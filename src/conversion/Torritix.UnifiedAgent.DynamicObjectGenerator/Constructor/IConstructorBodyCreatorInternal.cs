@@ -5,7 +5,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
     /// <summary>
     /// Interface for internal body creation usage
     /// </summary>
-    public interface IConstructorBodyCreatorInternal : IConstructorBodyCreator
+    public interface IConstructorBodyCreatorInternal : IConstructorBodyCreator, IOpEmitterInternal<IConstructorBodyCreator>
     {
         /// <summary>
         /// Direct access to the internal constructor details

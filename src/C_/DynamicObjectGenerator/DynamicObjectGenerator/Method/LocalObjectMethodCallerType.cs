@@ -4,6 +4,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
     {
         Parameter,
         Field,
-        Local
+        Local,
+        Lambda
     }
 }

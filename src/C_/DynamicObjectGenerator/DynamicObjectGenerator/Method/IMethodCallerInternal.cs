@@ -1,0 +1,6 @@
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public interface IMethodCallerInternal<TRtType> : IMethodCaller<TRtType>, IStaticMethodCallerInternal<TRtType> where TRtType : class
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Torritix.UnifiedAgent.DynamicObjectGenerator
+{
+    public interface IConstructorAttributeCreator<TType> : IAttributeCreator<IConstructorAttributeCreator<TType>>, IProduceObject<IConstructorCreator> where TType : Attribute
+    {
+    }
+}
