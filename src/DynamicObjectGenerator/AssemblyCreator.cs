@@ -5,6 +5,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
     using System.Reflection;
     using System.Reflection.Emit;
     using System.Threading;
+    using Torritix.UnifiedAgent.DynamicObjectGenerator.Extension;
 
     /// <summary>
     /// This class is used to create assemblies with custom types.
@@ -76,12 +77,12 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         }
 
         /// <summary>
-        /// Not implemented.
+        /// Saves the assembly to its file in the save directory.
         /// </summary>
-        /// <param name="assemblyName">Not used.</param>
+        /// <param name="assemblyName">The file name to save the assembly as; when empty, the module's own file name.</param>
         public void Save(string assemblyName = "")
         {
-            // This should save it into an assembly it was not implemented so methods don't have a body.
+            this.AssemblyBuilder.Save(string.IsNullOrWhiteSpace(assemblyName) ? Path.GetFileName(this.ModuleBuilder.FileName()) : assemblyName);
         }
 
         /// <summary>

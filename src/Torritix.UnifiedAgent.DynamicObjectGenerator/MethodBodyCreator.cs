@@ -79,7 +79,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 				{
 					if (returnType != methodParameter.ParameterType)
 					{
-						ILGenerator.Emit(OpCodes.Box, returnType);
+						ILGenerator.Emit(OpCodes.Box, methodParameter.ParameterType);
 					}
 				}
 
@@ -253,12 +253,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 					}
 				}
 
-				if (!MethodCreator.IsStaticMethod())
-				{
-					ILGenerator.Emit(OpCodes.Ldarg_0);
-				}
-
-				ILGenerator.Emit(OpCodes.Starg, parameterNumber);
+				ILGenerator.Emit(OpCodes.Starg_S, parameterNumber);
 			}
 			else
 				throw new ArgumentException(String.Format("The {0} was out of bounds for the length of parameters provided", parameterNumber));

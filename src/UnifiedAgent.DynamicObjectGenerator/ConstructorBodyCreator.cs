@@ -312,10 +312,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                 && valueType != methodParameter.ParameterType)
                 ILGenerator.Emit(OpCodes.Box, valueType);
 
-            if (!ConstructorCreator.IsStaticConstructor())
-                ILGenerator.Emit(OpCodes.Ldarg_0);
-
-            ILGenerator.Emit(OpCodes.Starg, byteOut);
+            ILGenerator.Emit(OpCodes.Starg_S, byteOut);
 
             return this;
         }

@@ -162,6 +162,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                         if (ConstructorBodyCreator.ConstructorCreator.TryGetParameter(ObjectName,
                                 out var parameterBuilder))
                         {
+                            ConstructorBodyCreator.StoreParameterOnStackAndBox(parameterBuilder.ParameterType, ObjectName);
                             method = parameterBuilder.ParameterType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
@@ -187,6 +188,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     {
                         if (MethodBodyCreator.MethodCreator.TryGetParameter(ObjectName, out var parameterBuilder))
                         {
+                            MethodBodyCreator.StoreParameterOnStackAndBox(parameterBuilder.ParameterType, ObjectName);
                             method = parameterBuilder.ParameterType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
