@@ -116,13 +116,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         {
             if (this.ConstructorParameterList.Any())
             {
-                List<Type> typeList = new List<Type>();
-                foreach (var obj in this.ConstructorParameterList)
-                {
-                    typeList.Add(obj.GetType());
-                }
-
-                return this.AttributeType.GetConstructor(typeList.ToArray());
+                // The binder matches the values themselves, so a null value fits any reference type parameter.
+                object[] arguments = this.ConstructorParameterList.ToArray();
+                return (ConstructorInfo)Type.DefaultBinder.BindToMethod(BindingFlags.Public | BindingFlags.Instance, this.AttributeType.GetConstructors(), ref arguments, null, null, null, out _);
             }
             else
             {

@@ -116,7 +116,8 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 
 				if (ClassBodyCreator.TryGetFieldBuilder(fieldName, out fieldBuilder))
 				{
-					ILGenerator.Emit(OpCodes.Ldarg_0);
+					if (!fieldBuilder.IsStatic)
+						ILGenerator.Emit(OpCodes.Ldarg_0);
 
 					switch (parameterNumber)
 					{

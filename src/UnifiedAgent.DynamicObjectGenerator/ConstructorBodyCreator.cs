@@ -63,7 +63,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             if (!ClassBodyCreator.TryGetFieldBuilder(fieldName, out var fieldBuilder))
                 throw new ArgumentException($"The fieldName value of {fieldName} does not match any defined fields");
 
-            if (!ConstructorCreator.IsStaticConstructor())
+            if (!ConstructorCreator.IsStaticConstructor() && !fieldBuilder.IsStatic)
                 ILGenerator.Emit(OpCodes.Ldarg_0);
 
             switch (paramOut)

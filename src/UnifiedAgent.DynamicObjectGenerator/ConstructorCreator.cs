@@ -247,11 +247,8 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                         CallingConventions.Standard,
                         ConstructorParameterList.Select(t => t.ParameterType).ToArray());
 
-                int offset = 0;
-                if (!MethodAttributes.HasFlag(MethodAttributes.Static))
-                {
-                    offset = 1;
-                }
+                // position 0 is the return value, so the parameters start at 1, static or not
+                int offset = 1;
 
                 for (int i = 0; i < ConstructorParameterList.Count; i++)
                 {

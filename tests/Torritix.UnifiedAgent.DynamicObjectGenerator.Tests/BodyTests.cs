@@ -15,9 +15,10 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
                 .CreateField(typeof(string), "name").PublicField().Produce()
                 .CreateField(typeof(int), "count").PublicField().Produce()
                 .CreateField(typeof(string), "shared").PublicField().StaticField().Produce()
+                .CreateField(typeof(string), "lastName").PublicField().StaticField().Produce()
                 .CreateConstructor().PublicConstructor().HideBySignature()
                 .AddParameter<string>("name").AddParameter<int>("count").Produce()
-                .StoreParameterInField("name", "name")
+                .StoreParameterInField("name", "name").StoreParameterInField("name", "lastName")
                 .CreateLocal<int>("local").StoreParameterInLocal("count", "local")
                 .StoreParameterOnStackAndBox(typeof(object), "this")
                 .LoadLocalAndBoxToType(typeof(int), "local").StoreValueInField(typeof(int), "count")
@@ -34,6 +35,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
             Assert.Equal("named", type.GetField("name").GetValue(instance));
             Assert.Equal(5, type.GetField("count").GetValue(instance));
             Assert.Equal("static", type.GetField("shared").GetValue(null));
+            Assert.Equal("named", type.GetField("lastName").GetValue(null));
             Assert.True(type.GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(int) }, null).IsFamily);
             Assert.Throws<InvalidOperationException>(() => Build.Class("PrivateThenPublic").Produce().CreateConstructor().PrivateConstructor().PublicConstructor());
         }
@@ -43,6 +45,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
         {
             var classBody = Build.Class("Methods").Produce()
                 .CreateField(typeof(string), "field").PublicField().Produce()
+                .CreateField(typeof(string), "last").PublicField().StaticField().Produce()
+                .CreateMethod("Remember").PublicMethod().AddParameter<string>("text").Produce()
+                .StoreParameterInField("text", "last").ReturnFromMethod().Produce()
                 .CreateMethod("Echo", typeof(string)).PublicMethod()
                 .AddParameter<string>("text").AddParameter<string>("optional", ParameterAttributes.Optional | ParameterAttributes.HasDefault, "default").Produce()
                 .ReturnParameter(typeof(string), "optional").Produce()
@@ -60,6 +65,8 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
             type.GetField("field").SetValue(instance, "stored");
 
             Assert.Equal("second", Build.Call(instance, "Echo", "first", "second"));
+            Build.Call(instance, "Remember", "remembered");
+            Assert.Equal("remembered", type.GetField("last").GetValue(null));
             Assert.Equal("default", type.GetMethod("Echo").GetParameters()[1].DefaultValue);
             Assert.Equal("static", type.GetMethod("StaticEcho").Invoke(null, new object[] { "static" }));
             var field = type.GetMethod("Field", BindingFlags.NonPublic | BindingFlags.Instance);

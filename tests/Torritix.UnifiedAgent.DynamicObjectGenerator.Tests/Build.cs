@@ -32,6 +32,21 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
         }
     }
 
+    public class Adder
+    {
+        public int Offset;
+
+        public int Add(int a, int b, int c)
+        {
+            return Offset + a + b + c;
+        }
+
+        public static T Run<T>(object owner, Func<T> call)
+        {
+            return call();
+        }
+    }
+
     public interface INamed
     {
         string Name();

@@ -84,7 +84,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
         [Fact]
         public void CallsRunOnTheObjectOfAFieldOrAParameter()
         {
-            var type = Build.Class("LocalObjects").Produce()
+            var classBody = Build.Class("LocalObjects").Produce()
                 .CreateField(typeof(List<string>), "items").PublicField().Produce()
                 .CreateField(typeof(string), "upper").PublicField().Produce()
                 .CreateConstructor().PublicConstructor().AddParameter<string>("text").Produce()
@@ -97,17 +97,56 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
                 .CreateMethod("Up", typeof(string)).PublicMethod().AddParameter<string>("text").Produce()
                 .CallMethodOnParameter("text", "ToUpper").PublicMethod().InstanceMethod().Produce()
                 .ReturnFromMethod().Produce()
-                .Produce();
+                .CreateMethod("Contains", typeof(bool)).PublicMethod().AddParameter<string>("item").Produce()
+                .CallMethodOnField("items", "Contains").CheckForNullBeforeCall()
+                .AddMethodParameterFromParameter<string>("item").PublicMethod().InstanceMethod().Produce()
+                .ReturnFromMethod().Produce()
+                .CreateMethod("Describe", typeof(string)).PublicMethod().Produce()
+                .CallMethodOnField("items", "ToString").CheckForNullBeforeCall().PublicMethod().InstanceMethod().Produce()
+                .ReturnFromMethod().Produce()
+                .CreateMethod("StoreDescription").PublicMethod().Produce()
+                .CallMethodOnField("items", "ToString").CheckForNullBeforeCall().PublicMethod().InstanceMethod()
+                .StoreResultInField(typeof(string), "upper").Produce()
+                .ReturnFromMethod().Produce();
+            var onLocal = (MethodBodyCreator)classBody.CreateMethod("LocalUp", typeof(string)).PublicMethod().AddParameter<string>("text").Produce()
+                .CreateLocal<string>("local").StoreParameterInLocal("text", "local");
+            new LocalObjectMethodCaller<IOpEmitter<IMethodBodyCreator>>("local", "ToUpper", LocalObjectMethodCallerType.Local, onLocal.ILGenerator, onLocal, onLocal.ClassBodyCreator, onLocal)
+                .PublicMethod().InstanceMethod().Produce().ReturnFromMethod();
+            var type = classBody.Produce();
             var instance = Activator.CreateInstance(type, "ab");
             var items = new List<string>();
 
             Build.Call(instance, "Add", "skipped while the field is null");
+            Assert.Equal(false, Build.Call(instance, "Contains", "added"));
+            Assert.Null(Build.Call(instance, "Describe"));
+            Build.Call(instance, "StoreDescription");
             type.GetField("items").SetValue(instance, items);
             Build.Call(instance, "Add", "added");
 
             Assert.Equal(new[] { "added" }, items);
+            Assert.Equal(true, Build.Call(instance, "Contains", "added"));
+            Assert.Equal(items.ToString(), Build.Call(instance, "Describe"));
+            Assert.Equal("LOCAL", Build.Call(instance, "LocalUp", "local"));
             Assert.Equal("AB", type.GetField("upper").GetValue(instance));
             Assert.Equal("XY", Build.Call(instance, "Up", "xy"));
+        }
+
+        [Fact]
+        public void LambdaCallsRunOnTheNamedFieldWithEveryArgument()
+        {
+            var methodBody = (MethodBodyCreator)Build.Class("Lambdas").Produce()
+                .CreateField(typeof(Adder), "first").PublicField().Produce()
+                .CreateField(typeof(Adder), "second").PublicField().Produce()
+                .CreateMethod("Sum", typeof(int)).PublicMethod().AddParameter<int>("a").AddParameter<int>("b").AddParameter<int>("c").Produce();
+            new LambdaMethodCaller<IOpEmitter<IMethodBodyCreator>>("second", "Add", typeof(Adder).GetMethod("Run"), methodBody.ILGenerator, methodBody, methodBody.ClassBodyCreator, methodBody)
+                .AddMethodParameterFromParameter<int>("a").AddMethodParameterFromParameter<int>("b").AddMethodParameterFromParameter<int>("c")
+                .PublicMethod().InstanceMethod().Produce().ReturnFromMethod();
+            var type = methodBody.Produce().Produce();
+            var instance = Activator.CreateInstance(type);
+            type.GetField("first").SetValue(instance, new Adder { Offset = 100 });
+            type.GetField("second").SetValue(instance, new Adder { Offset = 1000 });
+
+            Assert.Equal(1023, Build.Call(instance, "Sum", 1, 20, 2));
         }
     }
 }

@@ -91,11 +91,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         {
             if (ConstructorParameterList.Any())
             {
-                var types = new List<Type>();
-                foreach (var param in ConstructorParameterList)
-                    types.Add(param.GetType());
-
-                return AttributeType.GetConstructor(types.ToArray());
+                // The binder matches the values themselves, so a null value fits any reference type parameter.
+                var arguments = ConstructorParameterList.ToArray();
+                return (ConstructorInfo)Type.DefaultBinder.BindToMethod(BindingFlags.Public | BindingFlags.Instance, AttributeType.GetConstructors(), ref arguments, null, null, null, out _);
             }
 
             return AttributeType.GetConstructor(Type.EmptyTypes);

@@ -106,6 +106,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     {
                         if (ConstructorBodyCreator.TryGetLocal(ObjectName, out var localBuilder))
                         {
+                            ConstructorBodyCreator.LoadLocalAndBoxToType(localBuilder.LocalType, ObjectName);
                             method = localBuilder.LocalType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
@@ -131,6 +132,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     {
                         if (MethodBodyCreator.TryGetLocal(ObjectName, out var localBuilder))
                         {
+                            MethodBodyCreator.LoadLocalAndBoxToType(localBuilder.LocalType, ObjectName);
                             method = localBuilder.LocalType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
@@ -250,6 +252,22 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             IlGenerator.Emit(OpCodes.Dup);
             IlGenerator.Emit(OpCodes.Brtrue_S, nullLabel);
             IlGenerator.Emit(OpCodes.Pop);
+            if (MethodCallerReturn?.MethodCallerReturnType == MethodCallerReturnType.Field)
+                IlGenerator.Emit(OpCodes.Pop); // the this pointer pushed for storing the result
+            var returnType = MethodBodyCreator?.MethodCreator.ReturnType;
+            if (returnType != null && returnType != typeof(void))
+            {
+                // a method with a return type returns the default value of that type
+                if (returnType.IsValueType)
+                {
+                    IlGenerator.Emit(OpCodes.Ldtoken, returnType);
+                    IlGenerator.Emit(OpCodes.Call, typeof(Type).GetMethod(nameof(Type.GetTypeFromHandle)));
+                    IlGenerator.Emit(OpCodes.Call, typeof(Activator).GetMethod(nameof(Activator.CreateInstance), new[] { typeof(Type) }));
+                    IlGenerator.Emit(OpCodes.Unbox_Any, returnType);
+                }
+                else
+                    IlGenerator.Emit(OpCodes.Ldnull);
+            }
             IlGenerator.Emit(OpCodes.Ret);
             IlGenerator.MarkLabel(nullLabel);
         }

@@ -101,12 +101,17 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                 throw new InvalidOperationException("The field " + ObjectName + " does not exist");
             }
 
+            if (methodInfo == null)
+            {
+                throw new MissingMethodException(CreateExceptionMessage());
+            }
+
             if (!ClassBodyCreator.FieldBuilders.Any(x => methodInfo.DeclaringType.IsAssignableFrom(x.Value.FieldType)))
             {
                 throw new InvalidOperationException($"The field implementing {methodInfo.DeclaringType} does not exist");
             }
 
-            var secondFieldBuilder = ClassBodyCreator.FieldBuilders.First(x => methodInfo.DeclaringType.IsAssignableFrom(x.Value.FieldType)).Value;
+            var secondFieldBuilder = fieldBuilder;
 
             var (dynamicTypeBuilder, dynamicTypeConstructor, dynamicTypeMethod, builders) = CreateNestedType(methodInfo, secondFieldBuilder);
 
@@ -153,6 +158,10 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 
                     case 2:
                         IlGenerator.Emit(OpCodes.Ldarg_2);
+                        break;
+
+                    default:
+                        IlGenerator.Emit(OpCodes.Ldarg_S, (byte)index);
                         break;
                 }
 

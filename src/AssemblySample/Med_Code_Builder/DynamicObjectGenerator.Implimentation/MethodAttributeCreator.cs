@@ -74,13 +74,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         {
             if (ConstructorParameterList.Any())
             {
-                List<Type> paramList = new List<Type>();
-                foreach (object param in ConstructorParameterList)
-                {
-                    paramList.Add(param.GetType());
-                }
-
-                return AttributeType.GetConstructor(paramList.ToArray());
+                // The binder matches the values themselves, so a null value fits any reference type parameter.
+                object[] arguments = ConstructorParameterList.ToArray();
+                return (ConstructorInfo)Type.DefaultBinder.BindToMethod(BindingFlags.Public | BindingFlags.Instance, AttributeType.GetConstructors(), ref arguments, null, null, null, out _);
             }
             else
             {

@@ -52,10 +52,10 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Validation
             Event
         }
 
-        private static readonly Regex MethodRegularExpression = new Regex(@"^[a-z|A-Z][\w]*");
+        private static readonly Regex MethodRegularExpression = new Regex(@"^[a-zA-Z][\w]*\z");
 
-        private static readonly Regex VariableRegularExpression = new Regex(@"^[a-z|A-Z|_][\w]*");
+        private static readonly Regex VariableRegularExpression = new Regex(@"^[a-zA-Z_][\w]*\z");
 
-        private static readonly Regex ClassRegularExpression = new Regex(@"^[a-z|A-Z][\w|\.]*");
+        private static readonly Regex ClassRegularExpression = new Regex(@"^[a-zA-Z][\w\.]*\z");
     }
 }
