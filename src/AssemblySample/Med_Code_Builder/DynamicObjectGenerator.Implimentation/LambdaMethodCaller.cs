@@ -111,9 +111,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                 throw new InvalidOperationException($"The field implementing {methodInfo.DeclaringType} does not exist");
             }
 
-            var secondFieldBuilder = fieldBuilder;
-
-            var (dynamicTypeBuilder, dynamicTypeConstructor, dynamicTypeMethod, builders) = CreateNestedType(methodInfo, secondFieldBuilder);
+            var (dynamicTypeBuilder, dynamicTypeConstructor, dynamicTypeMethod, builders) = CreateNestedType(methodInfo, fieldBuilder);
 
             SetupLambdaCaller(methodInfo, dynamicTypeBuilder, dynamicTypeConstructor, dynamicTypeMethod, builders);
 
