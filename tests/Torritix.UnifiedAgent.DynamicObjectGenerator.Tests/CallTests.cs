@@ -140,7 +140,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Tests
                 .CreateMethod("Sum", typeof(int)).PublicMethod().AddParameter<int>("a").AddParameter<int>("b").AddParameter<int>("c").Produce();
             new LambdaMethodCaller<IOpEmitter<IMethodBodyCreator>>("second", "Add", typeof(Adder).GetMethod("Run"), methodBody.ILGenerator, methodBody, methodBody.ClassBodyCreator, methodBody)
                 .AddMethodParameterFromParameter<int>("a").AddMethodParameterFromParameter<int>("b").AddMethodParameterFromParameter<int>("c")
-                .PublicMethod().InstanceMethod().Produce().ReturnFromMethod();
+                .PublicMethod().InstanceMethod().Produce()
+                .CreateLocal<int>("total").StoreValueInLocal(typeof(int), "total")
+                .LoadLocalAndBoxToType(typeof(int), "total").ReturnFromMethod();
             var type = methodBody.Produce().Produce();
             var instance = Activator.CreateInstance(type);
             type.GetField("first").SetValue(instance, new Adder { Offset = 100 });

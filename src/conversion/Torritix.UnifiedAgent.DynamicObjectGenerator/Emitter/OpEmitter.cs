@@ -142,7 +142,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             {
                 var localBuilder = ILGenerator.DeclareLocal(typeof(TType));
                 if (ClassBodyCreator.ClassCreator.ModuleBuilder.GetSymWriter() != null) localBuilder.SetLocalSymInfo(localName);
-                LocalList.Add(new LocalValue<TType>(localName, (byte)(LocalList.Count)));
+                LocalList.Add(new LocalValue<TType>(localName, (byte)localBuilder.LocalIndex));
             }
             return this;
         }
