@@ -137,11 +137,11 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         }
 
         /// <summary>
-        /// Create a new <see cref="Methods.IMethodCreator"/> on the <see cref="TypeBuilder"/>.
+        /// Create a new <see cref="IMethodCreator"/> on the <see cref="TypeBuilder"/>.
         /// </summary>
         /// <param name="returnType">The type the method created should return or null if it should not return a value.</param>
         /// <param name="methodName">The name of the method being created this should be a unique name.</param>
-        /// <returns>A new <see cref="Methods.IMethodCreator"/>.</returns>
+        /// <returns>A new <see cref="IMethodCreator"/>.</returns>
         public IMethodCreator CreateMethod(string methodName, Type returnType = null)
         {
             // Throw if invalid method name.

@@ -56,9 +56,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             InputValidation.ThrowIfInvalidParameterName(parameterName, nameof(parameterName));
             InputValidation.ThrowIfInvalidFieldName(fieldName, nameof(fieldName));
 
-            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte paramOut))
+            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte parameterNumber))
                 throw new ArgumentException(
-                    $"The {paramOut} was out of bounds for the length of parameters provided");
+                    $"The {parameterNumber} was out of bounds for the length of parameters provided");
 
             if (!ClassBodyCreator.TryGetFieldBuilder(fieldName, out var fieldBuilder))
                 throw new ArgumentException($"The fieldName value of {fieldName} does not match any defined fields");
@@ -66,7 +66,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             if (!ConstructorCreator.IsStaticConstructor() && !fieldBuilder.IsStatic)
                 ILGenerator.Emit(OpCodes.Ldarg_0);
 
-            switch (paramOut)
+            switch (parameterNumber)
             {
                 case 0:
                     ILGenerator.Emit(OpCodes.Ldarg_0);
@@ -81,7 +81,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     ILGenerator.Emit(OpCodes.Ldarg_3);
                     break;
                 default:
-                    ILGenerator.Emit(OpCodes.Ldarg_S, paramOut);
+                    ILGenerator.Emit(OpCodes.Ldarg_S, parameterNumber);
                     break;
             }
 
@@ -104,13 +104,13 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             InputValidation.ThrowIfInvalidParameterName(parameterName, nameof(parameterName));
             InputValidation.ThrowIfInvalidLocalName(localName, nameof(localName));
 
-            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte paramOut))
-                throw new ArgumentException($"The {paramOut} was not found");
+            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte parameterNumber))
+                throw new ArgumentException($"The {parameterNumber} was not found");
 
-            if (!TryGetLocalNumber(localName, out var localOut))
+            if (!TryGetLocalNumber(localName, out var localNumber))
                 throw new ArgumentException($"The localName value of {localName} does not match any defined locals");
 
-            switch (paramOut)
+            switch (parameterNumber)
             {
                 case 0:
                     ILGenerator.Emit(OpCodes.Ldarg_0);
@@ -125,11 +125,11 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     ILGenerator.Emit(OpCodes.Ldarg_3);
                     break;
                 default:
-                    ILGenerator.Emit(OpCodes.Ldarg_S, paramOut);
+                    ILGenerator.Emit(OpCodes.Ldarg_S, parameterNumber);
                     break;
             }
 
-            switch (localOut)
+            switch (localNumber)
             {
                 case 0:
                     ILGenerator.Emit(OpCodes.Stloc_0);
@@ -144,7 +144,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     ILGenerator.Emit(OpCodes.Stloc_3);
                     break;
                 default:
-                    ILGenerator.Emit(OpCodes.Stloc_S, localOut);
+                    ILGenerator.Emit(OpCodes.Stloc_S, localNumber);
                     break;
             }
 
@@ -168,12 +168,12 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 
             InputValidation.ThrowIfInvalidParameterName(parameterName, nameof(parameterName));
 
-            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte byteOut))
+            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte parameterNumber))
                 throw new ArgumentException(
-                    $"The {byteOut} was out of bounds for the length of parameters provided");
+                    $"The {parameterNumber} was out of bounds for the length of parameters provided");
 
 
-            switch (byteOut)
+            switch (parameterNumber)
             {
                 case 0:
                     ILGenerator.Emit(OpCodes.Ldarg_0);
@@ -188,15 +188,15 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     ILGenerator.Emit(OpCodes.Ldarg_3);
                     break;
                 default:
-                    ILGenerator.Emit(OpCodes.Ldarg_S, byteOut);
+                    ILGenerator.Emit(OpCodes.Ldarg_S, parameterNumber);
                     break;
             }
 
-            if (ConstructorCreator.TryGetParameter(parameterName, out var pb)
-                && parameterType != pb.ParameterType)
+            if (ConstructorCreator.TryGetParameter(parameterName, out var methodParameter)
+                && parameterType != methodParameter.ParameterType)
             {
                 // boxing
-                ILGenerator.Emit(OpCodes.Box, pb.ParameterType);
+                ILGenerator.Emit(OpCodes.Box, methodParameter.ParameterType);
             }
 
             return this;
@@ -304,15 +304,15 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 
             InputValidation.ThrowIfInvalidParameterName(parameterName, nameof(parameterName));
 
-            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte byteOut))
+            if (!ConstructorCreator.TryGetParameterNumber(parameterName, out byte parameterNumber))
                 throw new ArgumentException(
-                    $"The {byteOut} was out of bounds for the length of parameters provided");
+                    $"The {parameterNumber} was out of bounds for the length of parameters provided");
 
             if (ConstructorCreator.TryGetParameter(parameterName, out var methodParameter)
                 && valueType != methodParameter.ParameterType)
                 ILGenerator.Emit(OpCodes.Box, valueType);
 
-            ILGenerator.Emit(OpCodes.Starg_S, byteOut);
+            ILGenerator.Emit(OpCodes.Starg_S, parameterNumber);
 
             return this;
         }

@@ -12,7 +12,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
     public class LambdaMethodCaller<TRtType> : MethodCaller<TRtType>, ILocalObjectMethodCallerInternal<TRtType>
         where TRtType : class
     {
-        private readonly MethodInfo _WrapperMethodInfo;
+        private readonly MethodInfo _wrapperMethodInfo;
 
         public LambdaMethodCaller(string fieldName,
                                   string methodName,
@@ -23,7 +23,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                                   IConstructorBodyCreatorInternal constructorBodyCreator)
             : base(null, methodName, ilGenerator, returnObject, classBodyCreator, constructorBodyCreator)
         {
-            _WrapperMethodInfo = wrapperFunction;
+            _wrapperMethodInfo = wrapperFunction;
             ObjectName = fieldName;
         }
 
@@ -43,7 +43,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         {
             InputValidation.ThrowIfInvalidLocalName(fieldName, nameof(fieldName));
             InputValidation.ThrowIfInvalidLocalName(methodName, nameof(methodName));
-            _WrapperMethodInfo = wrapperFunction;
+            _wrapperMethodInfo = wrapperFunction;
             ObjectName = fieldName;
         }
 
@@ -171,7 +171,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
             IlGenerator.Emit(OpCodes.Ldloc, local);
             IlGenerator.Emit(OpCodes.Ldftn, dynamicTypeMethod);
             IlGenerator.Emit(OpCodes.Newobj, typeof(Func<>).MakeGenericType(methodInfo.ReturnType).GetConstructor(new[] { typeof(object), typeof(nint) }));
-            IlGenerator.Emit(OpCodes.Call, _WrapperMethodInfo.MakeGenericMethod(methodInfo.ReturnType));
+            IlGenerator.Emit(OpCodes.Call, _wrapperMethodInfo.MakeGenericMethod(methodInfo.ReturnType));
             IlGenerator.Emit(OpCodes.Stloc, localReturn);
             IlGenerator.Emit(OpCodes.Br_S, lReturn);
 
@@ -193,9 +193,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                 TypeAttributes.Public | TypeAttributes.NestedPublic | TypeAttributes.Sealed | TypeAttributes.BeforeFieldInit);
 
             //Create class attribute that tells us that it's a compiler generated class.
-            var classCompilerAttributeb = new CustomAttributeBuilder(typeof(CompilerGeneratedAttribute)
+            var compilerGeneratedAttributeBuilder = new CustomAttributeBuilder(typeof(CompilerGeneratedAttribute)
    .GetConstructor(Type.EmptyTypes), Array.Empty<object>());
-            dynamicTypeBuilder.SetCustomAttribute(classCompilerAttributeb);
+            dynamicTypeBuilder.SetCustomAttribute(compilerGeneratedAttributeBuilder);
 
             var dynamicTypeConstructor = dynamicTypeBuilder.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, Type.EmptyTypes);
             var dynamicTypeConstructorGenerator = dynamicTypeConstructor.GetILGenerator();

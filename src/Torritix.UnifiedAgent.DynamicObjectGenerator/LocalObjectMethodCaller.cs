@@ -104,17 +104,17 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                 {
                     if (ConstructorBodyCreator != null)
                     {
-                        if (ConstructorBodyCreator.TryGetLocal(ObjectName, out var localBuilder))
+                        if (ConstructorBodyCreator.TryGetLocal(ObjectName, out var localValue))
                         {
-                            ConstructorBodyCreator.LoadLocalAndBoxToType(localBuilder.LocalType, ObjectName);
-                            method = localBuilder.LocalType.GetMethod(MethodName,
+                            ConstructorBodyCreator.LoadLocalAndBoxToType(localValue.LocalType, ObjectName);
+                            method = localValue.LocalType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
                                 MethodParameters.Select(x => x.ParameterType).ToArray(),
                                 null);
-                            if (method == null && localBuilder.LocalType.IsInterface
+                            if (method == null && localValue.LocalType.IsInterface
                             ) // check if interface and its interfaces for the method
-                                foreach (var localInterface in localBuilder.LocalType.GetInterfaces())
+                                foreach (var localInterface in localValue.LocalType.GetInterfaces())
                                 {
                                     method = localInterface.GetMethod(MethodName,
                                         BindingFlags,
@@ -130,17 +130,17 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     }
                     else if (MethodBodyCreator != null)
                     {
-                        if (MethodBodyCreator.TryGetLocal(ObjectName, out var localBuilder))
+                        if (MethodBodyCreator.TryGetLocal(ObjectName, out var localValue))
                         {
-                            MethodBodyCreator.LoadLocalAndBoxToType(localBuilder.LocalType, ObjectName);
-                            method = localBuilder.LocalType.GetMethod(MethodName,
+                            MethodBodyCreator.LoadLocalAndBoxToType(localValue.LocalType, ObjectName);
+                            method = localValue.LocalType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
                                 MethodParameters.Select(x => x.ParameterType).ToArray(),
                                 null);
-                            if (method == null && localBuilder.LocalType.IsInterface
+                            if (method == null && localValue.LocalType.IsInterface
                             ) // check if interface and its interfaces for the method
-                                foreach (var localInterface in localBuilder.LocalType.GetInterfaces())
+                                foreach (var localInterface in localValue.LocalType.GetInterfaces())
                                 {
                                     method = localInterface.GetMethod(MethodName,
                                         BindingFlags,
@@ -162,17 +162,17 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     if (ConstructorBodyCreator != null)
                     {
                         if (ConstructorBodyCreator.ConstructorCreator.TryGetParameter(ObjectName,
-                                out var parameterBuilder))
+                                out var methodParameter))
                         {
-                            ConstructorBodyCreator.StoreParameterOnStackAndBox(parameterBuilder.ParameterType, ObjectName);
-                            method = parameterBuilder.ParameterType.GetMethod(MethodName,
+                            ConstructorBodyCreator.StoreParameterOnStackAndBox(methodParameter.ParameterType, ObjectName);
+                            method = methodParameter.ParameterType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
                                 MethodParameters.Select(x => x.ParameterType).ToArray(),
                                 null);
-                            if (method == null && parameterBuilder.ParameterType.IsInterface
+                            if (method == null && methodParameter.ParameterType.IsInterface
                             ) // check if interface and its interfaces for the method
-                                foreach (var parameterInterface in parameterBuilder.ParameterType.GetInterfaces())
+                                foreach (var parameterInterface in methodParameter.ParameterType.GetInterfaces())
                                 {
                                     method = parameterInterface.GetMethod(MethodName,
                                         BindingFlags,
@@ -188,17 +188,17 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     }
                     else if (MethodBodyCreator != null)
                     {
-                        if (MethodBodyCreator.MethodCreator.TryGetParameter(ObjectName, out var parameterBuilder))
+                        if (MethodBodyCreator.MethodCreator.TryGetParameter(ObjectName, out var methodParameter))
                         {
-                            MethodBodyCreator.StoreParameterOnStackAndBox(parameterBuilder.ParameterType, ObjectName);
-                            method = parameterBuilder.ParameterType.GetMethod(MethodName,
+                            MethodBodyCreator.StoreParameterOnStackAndBox(methodParameter.ParameterType, ObjectName);
+                            method = methodParameter.ParameterType.GetMethod(MethodName,
                                 BindingFlags,
                                 null,
                                 MethodParameters.Select(x => x.ParameterType).ToArray(),
                                 null);
-                            if (method == null && parameterBuilder.ParameterType.IsInterface
+                            if (method == null && methodParameter.ParameterType.IsInterface
                             ) // check if interface and its interfaces for the method
-                                foreach (var parameterInterface in parameterBuilder.ParameterType.GetInterfaces())
+                                foreach (var parameterInterface in methodParameter.ParameterType.GetInterfaces())
                                 {
                                     method = parameterInterface.GetMethod(MethodName,
                                         BindingFlags,
