@@ -270,10 +270,10 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                         Type.EmptyTypes);
             }
 
-            foreach (var cca in ConstructorCustomAttributes)
-                constructorBuilder.SetCustomAttribute(cca);
+            foreach (var constructorCustomAttribute in ConstructorCustomAttributes)
+                constructorBuilder.SetCustomAttribute(constructorCustomAttribute);
 
-            TryMakeSystemObject(constructorBuilder);
+            CallObjectConstructor(constructorBuilder);
 
             return new ConstructorBodyCreator(constructorBuilder, this);
         }
@@ -282,19 +282,18 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         /// Emits the call to the System.Object base constructor for instance constructors of classes that don't inherit.
         /// </summary>
         /// <param name="constructorBuilder">The constructor builder being worked on</param>
-        private void TryMakeSystemObject(ConstructorBuilder constructorBuilder)
+        private void CallObjectConstructor(ConstructorBuilder constructorBuilder)
         {
             if (MethodAttributes.HasFlag(MethodAttributes.Static))
                 return;
 
             ILGenerator ilGenerator = constructorBuilder.GetILGenerator();
-            Type objectType = Type.GetType("System.Object");
-           
+
             ilGenerator.Emit(OpCodes.Ldarg_0);
 
             if (!ClassBodyCreator.ClassCreator.DoesInherit())
             {
-                ConstructorInfo objectConstructor = objectType.GetConstructor(Array.Empty<Type>());
+                ConstructorInfo objectConstructor = typeof(object).GetConstructor(Type.EmptyTypes);
                 ilGenerator.Emit(OpCodes.Call, objectConstructor);
             }
         }

@@ -161,7 +161,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 		
 		public IMethodCreator NewSlot()
 		{
-			MethodAttributes |= MethodAttributes.VtableLayoutMask;
+			MethodAttributes |= MethodAttributes.NewSlot;
 			return this;
 		}
 
@@ -182,15 +182,14 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 			if (MethodParameterList.Any())
 			{
 				methodBuilder = this.ClassBodyCreator.TypeBuilder.DefineMethod(MethodName, MethodAttributes, CallingConventions.Standard, ReturnType, MethodParameterList.Select(t => t.ParameterType).ToArray());
-				int gen = 0;
 				// These are defaulted to 1.
 				// According to https://www.codemag.com/Article/1111061/Method-Parameters-in-Reflection.Emit
 				// if the method is an instance method, then the 0th parameter is the object the method is called on.
 				
-				gen = 1;
+				int offset = 1;
 				for (var i = 0; i < MethodParameterList.Count; i++)
 				{
-					ParameterBuilder parameterBuilder = methodBuilder.DefineParameter(i + gen, MethodParameterList[i].ParameterAttributes, MethodParameterList[i].ParameterName);
+					ParameterBuilder parameterBuilder = methodBuilder.DefineParameter(i + offset, MethodParameterList[i].ParameterAttributes, MethodParameterList[i].ParameterName);
 					
 					if (parameterBuilder.IsOptional)
 					{

@@ -48,10 +48,8 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
         {
             localValue = null;
             if (string.IsNullOrWhiteSpace(localName)) return false;
-            var localValueInternal = LocalList.Find(x => x.LocalName == localName);
-            if (localValueInternal == null) return false;
-            localValue = localValueInternal;
-            return true;
+            localValue = LocalList.Find(x => x.LocalName == localName);
+            return localValue != null;
         }
 
         public IOpEmitter<T> ReturnFromMethod()
@@ -117,9 +115,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
 
         public IOpEmitter<T> LoadField(object value)
         {
-            if (value is string value1)
+            if (value is string stringValue)
             {
-                ILGenerator.Emit(OpCodes.Ldstr, value1);
+                ILGenerator.Emit(OpCodes.Ldstr, stringValue);
             }
             else
             {

@@ -74,7 +74,7 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator
                     }
 
                     firstParameter = false;
-                    sb.Append($"{parameter.ParameterType}");
+                    sb.Append(parameter.ParameterType);
                 }
             }
             else

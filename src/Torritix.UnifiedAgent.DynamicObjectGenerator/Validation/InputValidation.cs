@@ -7,9 +7,9 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Validation
     {
         public static void ThrowIfInvalidMethodName(string value, string parameterName)
         {
-            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException($"{parameterName}");
+            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException(parameterName);
             if (value == ".ctor") return; // Special method name for constructor generation
-            if (!MethodRegularExpression.IsMatch(value)) throw new ArgumentException($"The input is not a valid method value", parameterName);
+            if (!MethodRegularExpression.IsMatch(value)) throw new ArgumentException("The input is not a valid method value", parameterName);
         }
 
         public static void ThrowIfInvalidParameterName(string value, string parameterName)
@@ -34,13 +34,13 @@ namespace Torritix.UnifiedAgent.DynamicObjectGenerator.Validation
 
         public static void ThrowIfInvalidClassName(string value, string parameterName)
         {
-            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException($"{parameterName}");
-            if (!ClassRegularExpression.IsMatch(value)) throw new ArgumentException($"The input is not a valid class name value", parameterName);
+            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException(parameterName);
+            if (!ClassRegularExpression.IsMatch(value)) throw new ArgumentException("The input is not a valid class name value", parameterName);
         }
 
         private static void ThrowIfInvalidVariableName(string value, string parameterName, VariableType variableType)
         {
-            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException($"{parameterName}");
+            if (string.IsNullOrWhiteSpace(value)) throw new ArgumentNullException(parameterName);
             if (!VariableRegularExpression.IsMatch(value)) throw new ArgumentException($"The input is not a valid {variableType} value", parameterName);
         }
 
